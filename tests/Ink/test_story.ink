@@ -1,0 +1,12 @@
+Начало. # background: yard
+Кто здесь? # speaker: Незнакомец # emotion: calm
+Это я. # speaker: Арман # emotion: angry
+Где мы? # background: moon
+Куда?
+* [Один]
+* [Два]
+* [Три]
+* [Четыре]
+* [Пять]
+- Конец.
+-> END
