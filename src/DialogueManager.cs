@@ -282,6 +282,9 @@ public class DialogueManager : MonoBehaviour
     {
         if (currentStory.canContinue)
         {
+            // ✅ Отключаем NamePanel перед обработкой тегов
+            uiManager.SetNameText("");
+
             string newLine = currentStory.Continue();
 
             // Пропускаем пустые строки
@@ -289,9 +292,6 @@ public class DialogueManager : MonoBehaviour
             {
                 newLine = currentStory.Continue();
             }
-
-            // ✅ Отключаем NamePanel перед обработкой тегов
-            uiManager.SetNameText("");
 
             string speaker = "";
             string emotion = "";
@@ -403,7 +403,7 @@ public class DialogueManager : MonoBehaviour
                 break;
         }
 
-        Debug.Log("Выбран Ink-файл: " + inkJSON.name);
+        Debug.Log("Выбран Ink-файл: " + (inkJSON != null ? inkJSON.name : "не назначен"));
     }
 
 }

@@ -131,7 +131,6 @@ public class DialogueUIManager : MonoBehaviour
 
     public void DisplayChoices(List<Choice> currentChoices)
     {
-        // Only logs; the loop below then indexes past the end of the button arrays.
         if (currentChoices.Count > choices.Length)
         {
             Debug.LogError($"Недостаточно кнопок выбора! Нужно {currentChoices.Count}");
@@ -140,6 +139,7 @@ public class DialogueUIManager : MonoBehaviour
         int index = 0;
         foreach (Choice choice in currentChoices)
         {
+            if (index >= choices.Length) break;
             choices[index].gameObject.SetActive(true);
             choicesText[index].text = choice.text;
             index++;

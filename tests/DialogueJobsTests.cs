@@ -54,6 +54,14 @@ public class DialogueJobsTests
     }
 
     [Fact]
+    public void WithoutAnInkFileForTheLocaleAnErrorIsLoggedAndNoDialogueStarts()
+    {
+        string screen = Start("kk", scene => DialogueScene.Set(scene.manager, "inkJSON_kz", null));
+        Assert.Contains("[Error] Ink файл для выбранного языка не назначен!", log.ToString());
+        Assert.DoesNotContain("text:", screen);
+    }
+
+    [Fact]
     public void TypesOneLetterAtATimeAndAClickCompletesThenAdvances()
     {
         Start("ru");
@@ -77,6 +85,13 @@ public class DialogueJobsTests
     {
         Assert.DoesNotContain("name:", Start("ru"));
         Assert.Contains("name: Айгерим\n", Type(""));
+    }
+
+    [Fact]
+    public void TheInkFunctionNameShowsItsNameLikeASpeakerTag()
+    {
+        Start("ru");
+        Assert.Contains("name: Голос\ntext: Все в класс, звонок!", Type("", "", ""));
     }
 
     [Fact]
@@ -122,6 +137,15 @@ public class DialogueJobsTests
         string branch = Type("2");
         Assert.Contains("text: Я не успел.\n", branch);
         Assert.DoesNotContain("1)", branch);
+    }
+
+    [Fact]
+    public void MoreChoicesThanButtonsLogsAnErrorAndShowsTheOnesThatFit()
+    {
+        Start("ru", UseTestStory);
+        Assert.EndsWith("1) Один\n2) Два\n3) Три\n4) Четыре\n", Type("", "", "", ""));
+        Assert.Contains("[Error] Недостаточно кнопок выбора! Нужно 5", log.ToString());
+        Assert.Equal("Choice0", EventSystem.current.currentSelectedGameObject.name);
     }
 
     [Theory]
