@@ -81,10 +81,11 @@ public class DialogueJobsTests
     }
 
     [Fact]
-    public void SpeakerTagShowsTheNameAndNarrationHidesIt()
+    public void SpeakerTagShowsTheNameAndALineWithoutOneHidesIt()
     {
-        Assert.DoesNotContain("name:", Start("ru"));
-        Assert.Contains("name: Айгерим\n", Type(""));
+        Start("ru", UseTestStory);
+        Assert.Contains("name: Арман\n", Type("", ""));
+        Assert.DoesNotContain("name:", Type(""));
     }
 
     [Fact]
