@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 using Jint;
-using Jint.Native;
 
 namespace Ink.Runtime
 {
