@@ -320,7 +320,11 @@ public class DialogueManager : MonoBehaviour
                 else if (tag.StartsWith("ending:"))
                 {
                     string endingValue = tag.Substring("ending:".Length).Trim();
-                    currentStory.variablesState["ending"] = endingValue;
+                    // Ink не даёт присвоить необъявленную переменную
+                    if (currentStory.variablesState.Contains("ending"))
+                    {
+                        currentStory.variablesState["ending"] = endingValue;
+                    }
                 }
             }
 
