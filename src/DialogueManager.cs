@@ -21,33 +21,33 @@ public class DialogueManager : MonoBehaviour
     [Header("Ink File")]
 
     [SerializeField]
-    private TextAsset inkJSON_ru = default!;
+    private TextAsset inkJSON_ru;
     [SerializeField]
-    private TextAsset inkJSON_kz = default!;
-    private TextAsset inkJSON = default!;    // Сюда подставляется выбранный файл
+    private TextAsset inkJSON_kz;
+    private TextAsset inkJSON;    // Сюда подставляется выбранный файл
 
 
     [Header("Ending Screen")]
-    [SerializeField] private GameObject ScreenEnd = default!;
-    [SerializeField] private TextMeshProUGUI EndingTitle = default!;
-    [SerializeField] private Button LoadHome = default!;
+    [SerializeField] private GameObject ScreenEnd;
+    [SerializeField] private TextMeshProUGUI EndingTitle;
+    [SerializeField] private Button LoadHome;
 
     [SerializeField] private float fadeDuration = 1.5f;
     // Менеджеры (компоненты, на которые ссылаемся)
-    private DialogueUIManager uiManager = default!;
-    private DialoguePortraitManager portraitManager = default!;
-    private DialogueBackgroundManager backgroundManager = default!;
-    private BgMusicScript audioManager = default!;
+    private DialogueUIManager uiManager;
+    private DialoguePortraitManager portraitManager;
+    private DialogueBackgroundManager backgroundManager;
+    private BgMusicScript audioManager;
 
     // История Ink
-    private Story currentStory = default!;
+    private Story currentStory;
     private bool dialogueIsPlaying;
 
     /// <summary>
     /// Only one instance survives; a second one found in Awake destroys its own GameObject before
     /// touching any state.
     /// </summary>
-    private static DialogueManager instance = default!;
+    private static DialogueManager instance;
 
 
     private void Awake()
