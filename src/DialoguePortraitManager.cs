@@ -71,7 +71,7 @@ public class DialoguePortraitManager : MonoBehaviour
             // reached, the oldest portrait has still been removed.
             if (characterData == null) return;
 
-            GameObject newPortrait = SpawnPortrait(characterName, position, characterData);
+            SpawnPortrait(characterName, position, characterData);
             portraitOrder.Add(characterName);
         }
 
@@ -116,7 +116,7 @@ public class DialoguePortraitManager : MonoBehaviour
 
     private CharacterData GetCharacterData(string characterName)
     {
-        return System.Linq.Enumerable.FirstOrDefault(characterDatabase, c => c.characterName == characterName);
+        return characterDatabase.FirstOrDefault(c => c.characterName == characterName);
     }
 
 
