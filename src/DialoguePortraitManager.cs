@@ -151,7 +151,7 @@ public class DialoguePortraitManager : MonoBehaviour
         // Устанавливаем серый цвет по умолчанию для всех портретов
         Image portraitImage = portrait.GetComponent<Image>();
         // New portraits start dimmed to the same grey that HighlightSpeaker uses for listeners.
-        portraitImage.color = new Color(0.5f, 0.5f, 0.5f, 1f);
+        portraitImage.color = Color.gray;
 
         portrait.transform.SetAsLastSibling();
 
@@ -180,7 +180,7 @@ public class DialoguePortraitManager : MonoBehaviour
             else
             {
                 // Размер остаётся постоянным
-                StartCoroutine(FadeImageColor(portraitImage, new Color(0.5f, 0.5f, 0.5f, 1f), 0.25f));
+                StartCoroutine(FadeImageColor(portraitImage, Color.gray, 0.25f));
             }
         }
     }
